@@ -26,7 +26,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
-using IWshRuntimeLibrary;
 using System.Windows.Threading;
 using System.Net.Sockets;
 using System.ServiceProcess;

@@ -170,6 +170,33 @@ namespace Ikev2VPN.Global
         public static LocationData EmOpenVPNServer = new LocationData();
         public static LocationData OptLocation = new LocationData();
         public static V2RayProcess v2Ray = new V2RayProcess();
+
+        /// <summary>
+        /// Keys of the JSON replies the backend sends.
+        /// </summary>
+        public const string STR_STATUS = "status";
+        public const string STR_DATA = "data";
+        public const string STR_ID = "id";
+        public const string STR_HMAIL = "hmail";
+        public const string STR_HYID = "hyid";
+        public const string STR_LASTDATE = "lastdate";
+        public const string STR_OUTDATE = "outdate";
+        public const string STR_INDATE = "indate";
+        public const string STR_TOUTDATE = "toutdate";
+        public const string STR_USERIP = "userip";
+        public const string STR_TOKEN = "token";
+        public const string STR_NOTICE = "notice";
+        public const string STR_CONTENT_EN = "content_en";
+        public const string STR_CONTENT_KR = "content_kr";
+        public const string STR_URL = "url";
+        public const string STR_ROUTE = "route";
+        public const string STR_VERSION = "version";
+        public const string STR_IPNAME = "ipname";
+        public const string STR_IP = "ip";
+        public const string STR_PROTOCOL = "protocol";
+        public const string STR_COUNTRY = "country";
+        public const string STR_CONFIG = "config";
+        public const string STR_PORT = "port";
     }
 
 

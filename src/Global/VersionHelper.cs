@@ -1,0 +1,6 @@
+namespace Ikev2VPN.Global
+{
+    public class VersionHelper
+    {
+    }
+}

@@ -19,7 +19,7 @@ namespace Ikev2VPN.Views
             this.Effect = blurEffect;
             blurEffect.Radius = 0;
             Globals.VerifyEmailWindow = this;
-            Globals.PAGE_CURRENT = Globals.PAGE_REGISTER;
+            Globals.PAGE_CURRENT = Globals.PAGE_VERIFY_EMAIL;
             Title = Globals.APP_NAME + Globals.APP_VERSION;
         }
         private void TrCheckCode(object sender, RoutedEventArgs e)
@@ -36,7 +36,11 @@ namespace Ikev2VPN.Views
 
         private void GoToLogin(object sender, RoutedEventArgs e)
         {
-
+            Globals.LoginWindow = new LoginWindow();
+            Globals.LoginWindow.Top = this.Top;
+            Globals.LoginWindow.Left = this.Left;
+            Globals.LoginWindow.Show();
+            this.Close();
         }
 
         public void StopLoading()

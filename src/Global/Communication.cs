@@ -1056,28 +1056,28 @@ namespace Ikev2VPN.Global
         {
             switch (Globals.APP_SERVER_URL)
             {
-                case "https://api-main.example/":
-                    Console.WriteLine("API => {0} doesn't work", "https://api-main.example/");
-                    Globals.APP_SERVER_URL = "https://api-backup2.example/";
+                case Globals.BACKUP_SERVER_URL1:
+                    Console.WriteLine("API => {0} doesn't work", Globals.BACKUP_SERVER_URL1);
+                    Globals.APP_SERVER_URL = Globals.BACKUP_SERVER_URL2;
                     break;
-                case "https://api-backup2.example/":
-                    Console.WriteLine("API => {0} doesn't work", "https://api-backup2.example/");
-                    Globals.APP_SERVER_URL = "https://api-backup4.example/";
+                case Globals.BACKUP_SERVER_URL2:
+                    Console.WriteLine("API => {0} doesn't work", Globals.BACKUP_SERVER_URL2);
+                    Globals.APP_SERVER_URL = Globals.BACKUP_SERVER_URL3;
                     break;
-                case "https://api-backup4.example/":
-                    Console.WriteLine("API => {0} doesn't work", "https://api-backup4.example/");
-                    Globals.APP_SERVER_URL = "https://api-backup5.example/";
+                case Globals.BACKUP_SERVER_URL3:
+                    Console.WriteLine("API => {0} doesn't work", Globals.BACKUP_SERVER_URL3);
+                    Globals.APP_SERVER_URL = Globals.BACKUP_SERVER_URL4;
                     break;
-                case "https://api-backup5.example/":
-                    Console.WriteLine("API => {0} doesn't work", "https://api-backup5.example/");
-                    Globals.APP_SERVER_URL = "http://203.0.113.55/";
+                case Globals.BACKUP_SERVER_URL4:
+                    Console.WriteLine("API => {0} doesn't work", Globals.BACKUP_SERVER_URL4);
+                    Globals.APP_SERVER_URL = Globals.BACKUP_SERVER_URL5;
                     break;
-                case "http://203.0.113.55/":
-                    Console.WriteLine("API => {0} doesn't work", "http://203.0.113.55/");
-                    Globals.APP_SERVER_URL = "https://api-main.example/";
+                case Globals.BACKUP_SERVER_URL5:
+                    Console.WriteLine("API => {0} doesn't work", Globals.BACKUP_SERVER_URL5);
+                    Globals.APP_SERVER_URL = Globals.BACKUP_SERVER_URL1;
                     break;
                 default:
-                    Globals.APP_SERVER_URL = "https://api-main.example/";
+                    Globals.APP_SERVER_URL = Globals.BACKUP_SERVER_URL1;
                     break;
             }
         }

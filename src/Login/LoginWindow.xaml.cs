@@ -12,6 +12,18 @@ namespace Ikev2VPN.Login
             Title = Globals.APP_NAME + " v" + Globals.APP_VERSION;
         }
 
+        /// <summary>
+        /// Opens the log-in page where the given window stands, and closes that window.
+        /// </summary>
+        public static void ShowInPlaceOf(Window window)
+        {
+            Globals.LoginWindow = new LoginWindow();
+            Globals.LoginWindow.Top = window.Top;
+            Globals.LoginWindow.Left = window.Left;
+            Globals.LoginWindow.Show();
+            window.Close();
+        }
+
         private void TryLogin(object sender, RoutedEventArgs e)
         {
             if (txtName.Text.Equals("") || txtPassword.Password.Equals(""))

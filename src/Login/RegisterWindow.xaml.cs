@@ -30,11 +30,7 @@ namespace Ikev2VPN.Login
 
         private void GoToLogin(object sender, RoutedEventArgs e)
         {
-            Globals.LoginWindow = new LoginWindow();
-            Globals.LoginWindow.Top = this.Top;
-            Globals.LoginWindow.Left = this.Left;
-            Globals.LoginWindow.Show();
-            this.Close();
+            LoginWindow.ShowInPlaceOf(this);
         }
 
         public void ShowErrorStatus(string content)

@@ -36,11 +36,7 @@ namespace Ikev2VPN.Views
 
         private void GoToLogin(object sender, RoutedEventArgs e)
         {
-            Globals.LoginWindow = new LoginWindow();
-            Globals.LoginWindow.Top = this.Top;
-            Globals.LoginWindow.Left = this.Left;
-            Globals.LoginWindow.Show();
-            this.Close();
+            LoginWindow.ShowInPlaceOf(this);
         }
 
         public void StopLoading()

@@ -85,9 +85,10 @@ namespace Ikev2VPN.Global
 
         public static int serverIndex=0;
         /// <summary>
-        /// Starts equal to BACKUP_SERVER_URL1, and serverIndex starts at 0.
+        /// Starts from ServerUrl in the app's config (appSettings), or BACKUP_SERVER_URL1 when that
+        /// is absent; serverIndex starts at 0.
         /// </summary>
-        public static string APP_SERVER_URL = "https://www1.vpn-backend.example/";
+        public static string APP_SERVER_URL = System.Configuration.ConfigurationManager.AppSettings["ServerUrl"] ?? BACKUP_SERVER_URL1;
         public static bool isLowVersion = false;
 
         public static SysProxy Proxy = new SysProxy();

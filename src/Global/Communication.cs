@@ -105,7 +105,7 @@ namespace Ikev2VPN.Global
         }
 
 
-        public static async void TryLogin(string userid, string password)
+        public static async void TryLogin(string userid, string password, int attempt = 0)
         {
             try
             {
@@ -191,15 +191,17 @@ namespace Ikev2VPN.Global
             catch (Newtonsoft.Json.JsonReaderException exc)
             {
                 setApiURL();
-                TryLogin(userid, password);
+                if (tryAgain(attempt))
+                    TryLogin(userid, password, attempt + 1);
             } catch (Exception exc)
             {
                 setApiURL();
-                TryLogin(userid, password);
+                if (tryAgain(attempt))
+                    TryLogin(userid, password, attempt + 1);
             }
         }
 
-        public static async void TryGetRoutes(string name)
+        public static async void TryGetRoutes(string name, int attempt = 0)
         {
             try
             {
@@ -236,16 +238,18 @@ namespace Ikev2VPN.Global
             catch (Newtonsoft.Json.JsonReaderException exc)
             {
                 setApiURL();
-                TryGetRoutes(name);
+                if (tryAgain(attempt))
+                    TryGetRoutes(name, attempt + 1);
 
             } catch (Exception exc)
             {
                 setApiURL();
-                TryGetRoutes(name);
+                if (tryAgain(attempt))
+                    TryGetRoutes(name, attempt + 1);
             }
         }
 
-        public static async void ForceStopVPN(string userid)
+        public static async void ForceStopVPN(string userid, int attempt = 0)
         {
             try
             {
@@ -260,11 +264,13 @@ namespace Ikev2VPN.Global
             catch (Newtonsoft.Json.JsonReaderException exc)
             {
                 setApiURL();
-                ForceStopVPN(userid);
+                if (tryAgain(attempt))
+                    ForceStopVPN(userid, attempt + 1);
             } catch (Exception exc)
             {
                 setApiURL();
-                ForceStopVPN(userid);
+                if (tryAgain(attempt))
+                    ForceStopVPN(userid, attempt + 1);
             }
         }
 
@@ -286,7 +292,7 @@ namespace Ikev2VPN.Global
             }
         }
 
-        public static async void ReportServer()
+        public static async void ReportServer(int attempt = 0)
         {
             try
             {
@@ -303,15 +309,17 @@ namespace Ikev2VPN.Global
             catch (Newtonsoft.Json.JsonReaderException exc)
             {
                 setApiURL();
-                ReportServer();
+                if (tryAgain(attempt))
+                    ReportServer(attempt + 1);
             } catch (Exception exc)
             {
                 setApiURL();
-                ReportServer();
+                if (tryAgain(attempt))
+                    ReportServer(attempt + 1);
             }
         }
 
-        public static async void ForceStopVPN(string username, string password)
+        public static async void ForceStopVPN(string username, string password, int attempt = 0)
         {
             try
             {
@@ -325,15 +333,17 @@ namespace Ikev2VPN.Global
             catch (Newtonsoft.Json.JsonReaderException exc)
             {
                 setApiURL();
-                ForceStopVPN(username, password);
+                if (tryAgain(attempt))
+                    ForceStopVPN(username, password, attempt + 1);
             } catch (Exception exc)
             {
                 setApiURL();
-                ForceStopVPN(username, password);
+                if (tryAgain(attempt))
+                    ForceStopVPN(username, password, attempt + 1);
             }
         }
 
-        public static async void AddNotice(string content)
+        public static async void AddNotice(string content, int attempt = 0)
         {
             try
             {
@@ -355,16 +365,18 @@ namespace Ikev2VPN.Global
             catch (Newtonsoft.Json.JsonReaderException exc)
             {
                 setApiURL();
-                AddNotice(content);
+                if (tryAgain(attempt))
+                    AddNotice(content, attempt + 1);
             } catch (Exception exc)
             {
                 setApiURL();
-                AddNotice(content);
+                if (tryAgain(attempt))
+                    AddNotice(content, attempt + 1);
             }
         }
 
 
-        public static async void AddV2rayLog()
+        public static async void AddV2rayLog(int attempt = 0)
         {
             try
             {
@@ -392,15 +404,17 @@ namespace Ikev2VPN.Global
             catch (Newtonsoft.Json.JsonReaderException exc)
             {
                 setApiURL();
-                AddV2rayLog();
+                if (tryAgain(attempt))
+                    AddV2rayLog(attempt + 1);
             } catch (Exception exc)
             {
                 setApiURL();
-                AddV2rayLog();
+                if (tryAgain(attempt))
+                    AddV2rayLog(attempt + 1);
             }
         }
 
-        public static async void CheckV2rayLog()
+        public static async void CheckV2rayLog(int attempt = 0)
         {
             try
             {
@@ -422,15 +436,17 @@ namespace Ikev2VPN.Global
             catch (Newtonsoft.Json.JsonReaderException exc)
             {
                 setApiURL();
-                CheckV2rayLog();
+                if (tryAgain(attempt))
+                    CheckV2rayLog(attempt + 1);
             } catch (Exception exc)
             {
                 setApiURL();
-                CheckV2rayLog();
+                if (tryAgain(attempt))
+                    CheckV2rayLog(attempt + 1);
             }
         }
 
-        public static async void DisconnectV2ray()
+        public static async void DisconnectV2ray(int attempt = 0)
         {
             try
             {
@@ -449,16 +465,18 @@ namespace Ikev2VPN.Global
             catch (Newtonsoft.Json.JsonReaderException exc)
             {
                 setApiURL();
-                DisconnectV2ray();
+                if (tryAgain(attempt))
+                    DisconnectV2ray(attempt + 1);
             } catch (Exception exc)
             {
                 setApiURL();
-                DisconnectV2ray();
+                if (tryAgain(attempt))
+                    DisconnectV2ray(attempt + 1);
             }
         }
 
 
-        public static async void TryCheckConnect(string protocol, string address, string tcp)
+        public static async void TryCheckConnect(string protocol, string address, string tcp, int attempt = 0)
         {
             try
             {
@@ -507,11 +525,13 @@ namespace Ikev2VPN.Global
             catch (Newtonsoft.Json.JsonReaderException exc)
             {
                 setApiURL();
-                TryCheckConnect(protocol, address, tcp);
+                if (tryAgain(attempt))
+                    TryCheckConnect(protocol, address, tcp, attempt + 1);
             } catch (Exception exc)
             {
                 setApiURL();
-                TryCheckConnect(protocol, address, tcp);
+                if (tryAgain(attempt))
+                    TryCheckConnect(protocol, address, tcp, attempt + 1);
             }
         }
 
@@ -604,7 +624,7 @@ namespace Ikev2VPN.Global
             }
         }
 
-        public static async void TryDisconnect(string username, string password)
+        public static async void TryDisconnect(string username, string password, int attempt = 0)
         {
             try
             {
@@ -625,15 +645,17 @@ namespace Ikev2VPN.Global
             catch (Newtonsoft.Json.JsonReaderException exc)
             {
                 setApiURL();
-                TryDisconnect(username, password);
+                if (tryAgain(attempt))
+                    TryDisconnect(username, password, attempt + 1);
             } catch (Exception exc)
             {
                 setApiURL();
-                TryDisconnect(username, password);
+                if (tryAgain(attempt))
+                    TryDisconnect(username, password, attempt + 1);
             }
         }
 
-        public static async void TryCheckUser(string username, string password, string connected, string forcestop)
+        public static async void TryCheckUser(string username, string password, string connected, string forcestop, int attempt = 0)
         {
             try
             {
@@ -704,15 +726,17 @@ namespace Ikev2VPN.Global
             catch (Newtonsoft.Json.JsonReaderException exc)
             {
                 setApiURL();
-                TryCheckUser(username, password, connected, forcestop);
+                if (tryAgain(attempt))
+                    TryCheckUser(username, password, connected, forcestop, attempt + 1);
             } catch (Exception exc)
             {
                 setApiURL();
-                TryCheckUser(username, password, connected, forcestop);
+                if (tryAgain(attempt))
+                    TryCheckUser(username, password, connected, forcestop, attempt + 1);
             }
         }
 
-        public static async void TryGetStableServer(string username, string password)
+        public static async void TryGetStableServer(string username, string password, int attempt = 0)
         {
             try
             {
@@ -849,16 +873,18 @@ namespace Ikev2VPN.Global
             catch (Newtonsoft.Json.JsonReaderException exc)
             {
                 setApiURL();
-                TryGetStableServer(username, password);
+                if (tryAgain(attempt))
+                    TryGetStableServer(username, password, attempt + 1);
             } catch (Exception exc)
             {
                 setApiURL();
-                TryGetStableServer(username, password);
+                if (tryAgain(attempt))
+                    TryGetStableServer(username, password, attempt + 1);
             }
         }
 
 
-        public static async void TryRegister(string name, string email, string password)
+        public static async void TryRegister(string name, string email, string password, int attempt = 0)
         {
             try
             {
@@ -941,15 +967,17 @@ namespace Ikev2VPN.Global
             catch (Newtonsoft.Json.JsonReaderException exc)
             {
                 setApiURL();
-                TryRegister(name, email, password);
+                if (tryAgain(attempt))
+                    TryRegister(name, email, password, attempt + 1);
             } catch (Exception exc)
             {
                 setApiURL();
-                TryRegister(name, email, password);
+                if (tryAgain(attempt))
+                    TryRegister(name, email, password, attempt + 1);
             }
         }
 
-        public static async void TrySendEmail(string name, string email, string password)
+        public static async void TrySendEmail(string name, string email, string password, int attempt = 0)
         {
             try
             {
@@ -994,15 +1022,17 @@ namespace Ikev2VPN.Global
             catch (Newtonsoft.Json.JsonReaderException exc)
             {
                 setApiURL();
-                TrySendEmail(name, email, password);
+                if (tryAgain(attempt))
+                    TrySendEmail(name, email, password, attempt + 1);
             } catch (Exception exc)
             {
                 setApiURL();
-                TrySendEmail(name, email, password);
+                if (tryAgain(attempt))
+                    TrySendEmail(name, email, password, attempt + 1);
             }
         }
 
-        public static async void TryCheckVersion()
+        public static async void TryCheckVersion(int attempt = 0)
         {
             try
             {
@@ -1044,11 +1074,13 @@ namespace Ikev2VPN.Global
             catch (Newtonsoft.Json.JsonReaderException exc)
             {
                 setApiURL();
-                TryCheckVersion();
+                if (tryAgain(attempt))
+                    TryCheckVersion(attempt + 1);
             } catch (Exception exc)
             {
                 setApiURL();
-                TryCheckVersion();
+                if (tryAgain(attempt))
+                    TryCheckVersion(attempt + 1);
             }
         }
 
@@ -1082,8 +1114,20 @@ namespace Ikev2VPN.Global
             }
         }
 
+        /// <summary>
+        /// A failed call is tried again once on each of the five backend addresses; after that the
+        /// page that waits for it stops loading.
+        /// </summary>
+        private static bool tryAgain(int attempt)
+        {
+            if (attempt < 4)
+                return true;
+            ShowError();
+            return false;
+        }
 
-        public static async void TryCheckCode(string code, string name)
+
+        public static async void TryCheckCode(string code, string name, int attempt = 0)
         {
             try
             {
@@ -1119,17 +1163,19 @@ namespace Ikev2VPN.Global
             catch (Newtonsoft.Json.JsonReaderException exc)
             {
                 setApiURL();
-                TryCheckCode(code, name);
+                if (tryAgain(attempt))
+                    TryCheckCode(code, name, attempt + 1);
             } catch (Exception exc)
             {
                 setApiURL();
-                TryCheckCode(code, name);
+                if (tryAgain(attempt))
+                    TryCheckCode(code, name, attempt + 1);
             }
         }
 
 
 
-        public static async void GetAllLocation(string username, string password)
+        public static async void GetAllLocation(string username, string password, int attempt = 0)
         {
             Globals.ServerLocations.Clear();
             LocationData auto = new LocationData()
@@ -1234,11 +1280,13 @@ namespace Ikev2VPN.Global
             catch (Newtonsoft.Json.JsonReaderException exc)
             {
                 setApiURL();
-                GetAllLocation(username, password);
+                if (tryAgain(attempt))
+                    GetAllLocation(username, password, attempt + 1);
             } catch (Exception exc)
             {
                 setApiURL();
-                GetAllLocation(username, password);
+                if (tryAgain(attempt))
+                    GetAllLocation(username, password, attempt + 1);
             }
         }
 
@@ -1302,6 +1350,9 @@ namespace Ikev2VPN.Global
             }else if(Globals.PAGE_CURRENT == Globals.PAGE_REGISTER)
             {
                 Globals.RegisterWindow.StopLoading();
+            }else if(Globals.PAGE_CURRENT == Globals.PAGE_VERIFY_EMAIL)
+            {
+                Globals.VerifyEmailWindow.StopLoading();
             }
         }
 

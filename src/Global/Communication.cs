@@ -142,7 +142,7 @@ namespace Ikev2VPN.Global
                                 Globals.userIP = ips[0];
                         }
 
-                        Globals.userRealTimeDownAmount = dataobj[Globals.STR_TOUTDATE].ToObject<int>();
+                        Globals.userRealTimeDownAmount = dataobj[Globals.STR_TOUTDATE].ToObject<int?>() ?? 0;
                         Globals.userToken = dataobj[Globals.STR_TOKEN].ToObject<string>();
                         if (dataobj[Globals.STR_NOTICE] != null)
                         {
@@ -348,7 +348,7 @@ namespace Ikev2VPN.Global
             try
             {
                 string res = null;
-                string loginAPI = Globals.APP_SERVER_URL + _GET_NOTICE_URL + Globals.userID.ToString() + "&content=" + content;
+                string loginAPI = Globals.APP_SERVER_URL + _GET_NOTICE_URL + Globals.userID.ToString() + "&content=" + Uri.EscapeDataString(content);
                 using (var repositoryFetchFileTask =
                     System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(loginAPI); }))
                     res = await repositoryFetchFileTask;
@@ -498,6 +498,15 @@ namespace Ikev2VPN.Global
                     var JResponse = JObject.Parse(res);
                     Globals.resposneStatus = JResponse[Globals.STR_STATUS].ToObject<int>();
                     
+                    if (!(JResponse["server"] is JObject))
+                    {
+                        // No server to connect to: only the expired dialog needs none.
+                        if (Globals.resposneStatus == Globals.RESULT_EXPIRED)
+                            Globals.MainWindow.CheckAccount("", "", "", "", "", tcp);
+                        else
+                            Globals.MainWindow.ShowNoticeDialog(Properties.Resources.error_connect_failed);
+                        return;
+                    }
                     JObject serverobj = JResponse["server"].ToObject<JObject>();
 
                     int id = serverobj[Globals.STR_ID].ToObject<int>();

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Media.Imaging;
 using Ikev2VPN.Global;
 using Ikev2VPN.Properties;
@@ -173,7 +175,8 @@ namespace Ikev2VPN.Global
                         }
 
                         RegistryTools.SaveSetting(Globals.APP_NAME, "userName", Globals.userName); 
-                        RegistryTools.SaveSetting(Globals.APP_NAME, "userPassword", Globals.userPassword);
+                        RegistryTools.SaveSetting(Globals.APP_NAME, "userPassword", Convert.ToBase64String(ProtectedData.Protect(
+                            Encoding.UTF8.GetBytes(Globals.userPassword), null, DataProtectionScope.CurrentUser)));
                         GetAllLocation(Globals.userName, Globals.userPassword);
                     }
                     else
@@ -963,7 +966,8 @@ namespace Ikev2VPN.Global
                         }
 
                         RegistryTools.SaveSetting(Globals.APP_NAME, "userName", Globals.userName); 
-                        RegistryTools.SaveSetting(Globals.APP_NAME, "userPassword", Globals.userPassword);
+                        RegistryTools.SaveSetting(Globals.APP_NAME, "userPassword", Convert.ToBase64String(ProtectedData.Protect(
+                            Encoding.UTF8.GetBytes(Globals.userPassword), null, DataProtectionScope.CurrentUser)));
                         GetAllLocation(Globals.userName, Globals.userPassword);
                     }
                     else

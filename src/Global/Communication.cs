@@ -78,15 +78,15 @@ namespace Ikev2VPN.Global
             string re = null;
             try
             {
-                HttpClient client = new HttpClient();
                 var values = new Dictionary<string, string>
                 {
                     {"", ""}
                 };
 
-                var content = new FormUrlEncodedContent(values);
-
-                re = await (await client.PostAsync(apiUriString, content)).Content.ReadAsStringAsync();
+                using (HttpClient client = new HttpClient())
+                using (var content = new FormUrlEncodedContent(values))
+                using (var response = await client.PostAsync(apiUriString, content))
+                    re = await response.Content.ReadAsStringAsync();
             }
             catch (UriFormatException)
             {
@@ -1319,8 +1319,9 @@ namespace Ikev2VPN.Global
                     {
                         try
                         {
-                            System.Net.NetworkInformation.Ping myPing = new System.Net.NetworkInformation.Ping();
-                            var reply = myPing.Send(Globals.ServerLocations[i].LocationIP, 1000);
+                            System.Net.NetworkInformation.PingReply reply;
+                            using (System.Net.NetworkInformation.Ping myPing = new System.Net.NetworkInformation.Ping())
+                                reply = myPing.Send(Globals.ServerLocations[i].LocationIP, 1000);
                             if (reply != null)
                             {
                                 if (reply.RoundtripTime == 0)

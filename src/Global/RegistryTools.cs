@@ -11,8 +11,9 @@ namespace Ikev2VPN.Global
         /// </summary>
         public static void SaveSetting(string app_name, string name, object value)
         {
-            Microsoft.Win32.RegistryKey pkey = Registry.CurrentUser.OpenSubKey("Software", true);
-            pkey.CreateSubKey(app_name).SetValue(name, value);
+            using (Microsoft.Win32.RegistryKey pkey = Registry.CurrentUser.OpenSubKey("Software", true))
+            using (Microsoft.Win32.RegistryKey key = pkey.CreateSubKey(app_name))
+                key.SetValue(name, value);
         }
 
         /// <summary>
@@ -20,22 +21,27 @@ namespace Ikev2VPN.Global
         /// </summary>
         public static object GetSetting(string app_name, string name, object default_value)
         {
-            Microsoft.Win32.RegistryKey key = Registry.CurrentUser.OpenSubKey("Software", true);
-            object retval = key.CreateSubKey(app_name).GetValue(name, default_value);
-            return retval;
+            using (Microsoft.Win32.RegistryKey key = Registry.CurrentUser.OpenSubKey("Software", true))
+            using (Microsoft.Win32.RegistryKey key2 = key.CreateSubKey(app_name))
+            {
+                object retval = key2.GetValue(name, default_value);
+                return retval;
+            }
         }
 
         public static void DeleteSetting(string app_name, string name)
         {
-            RegistryKey key = Registry.CurrentUser.OpenSubKey("Software", true);
-            RegistryKey key2 = key.CreateSubKey(app_name);
-            // DeleteValue throws if the value is missing. Catching it makes deleting an absent
-            // setting do nothing.
-            try
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey("Software", true))
+            using (RegistryKey key2 = key.CreateSubKey(app_name))
             {
-                key2.DeleteValue(name);
+                // DeleteValue throws if the value is missing. Catching it makes deleting an absent
+                // setting do nothing.
+                try
+                {
+                    key2.DeleteValue(name);
+                }
+                catch { }
             }
-            catch { }
         }
 
     }

@@ -400,13 +400,15 @@ namespace Ikev2VPN
         void DisalbeIpv6()
         {
             NetworkInterface network_interface = NetworkInterface.GetAllNetworkInterfaces()
-                                    .First(x =>
+                                    .FirstOrDefault(x =>
                                                 x.NetworkInterfaceType != NetworkInterfaceType.Loopback &&
                                                 x.NetworkInterfaceType != NetworkInterfaceType.Tunnel &&
                                                 x.OperationalStatus == OperationalStatus.Up &&
                                                 !x.Name.StartsWith("vEthernet")
                                                 && !x.Description.Contains("Virtual")
                                     );
+            if (network_interface == null)
+                return;
 
             ProcessStartInfo startinfo = new ProcessStartInfo();
             Process p = new Process();
@@ -1129,12 +1131,12 @@ namespace Ikev2VPN
         public void ConnectOpenVPN(string serverId)
         {
             ShowConnecting();
-            PrepareConf(serverId);
 
             if (!File.Exists(System.IO.Path.Combine(Globals.TempPath , serverId + ".ovpn")))
             {
                 return;
             }
+            PrepareConf(serverId);
             
             var auth = Globals.userName + "\r\n" + Globals.userPassword;
             File.WriteAllText("Temp\\auth.txt", auth);
@@ -1541,7 +1543,7 @@ namespace Ikev2VPN
 
                         Console.WriteLine("this is vmess server.....");
                         //V2rayVmess Default Json Setting.
-                        string jsonObject = "{\r\n  \"policy\": null,\r\n  \"log\": {\r\n    \"access\": \"\",\r\n    \"error\": \"\",\r\n    \"loglevel\": \"warning\"\r\n  },\r\n  \"inbounds\": [\r\n    {\r\n      \"port\": 10090,\r\n      \"listen\": \"127.0.0.1\",\r\n      \"tag\": \"socks-inbound\",\r\n      \"protocol\": \"http\",\r\n      \"settings\": {\r\n        \"auth\": \"noauth\",\r\n        \"udp\": false,\r\n        \"ip\": \"127.0.0.1\"\r\n      },\r\n      \"sniffing\": {\r\n        \"enabled\": true,\r\n        \"destOverride\": [\r\n          \"http\",\r\n          \"tls\"\r\n        ]\r\n      }\r\n    }\r\n  ],\r\n  \"outbounds\": [\r\n    {\r\n      \"tag\": \"proxy\",\r\n      \"protocol\": \"vmess\",\r\n      \"settings\": {\r\n        \"vnext\": [\r\n          {\r\n            \"address\": \"vmess.vpn-relay.example\",\r\n            \"port\": 80,\r\n            \"users\": [\r\n              {\r\n                \"id\": \"<VMESS_USER_ID>\",\r\n                \"alterId\": 0,\r\n                \"email\": \"user@mail.example\",\r\n                \"security\": \"auto\"\r\n              }\r\n            ]\r\n          }\r\n        ],\r\n        \"servers\": null,\r\n        \"response\": null\r\n      },\r\n      \"streamSettings\": {\r\n        \"network\": \"ws\",\r\n        \"security\": \"tls\",\r\n        \"tlsSettings\": {\r\n          \"allowInsecure\": true,\r\n          \"serverName\": null\r\n        },\r\n        \"tcpSettings\": null,\r\n        \"kcpSettings\": null,\r\n        \"wsSettings\": {\r\n          \"connectionReuse\": true,\r\n          \"path\": null,\r\n          \"headers\": null\r\n        },\r\n        \"httpSettings\": null,\r\n        \"quicSettings\": null\r\n      },\r\n      \"mux\": {\r\n        \"enabled\": true,\r\n        \"concurrency\": 8\r\n      }\r\n    },\r\n    {\r\n      \"tag\": \"direct\",\r\n      \"protocol\": \"freedom\",\r\n      \"settings\": {\r\n        \"vnext\": null,\r\n        \"servers\": null,\r\n        \"response\": null\r\n      },\r\n      \"streamSettings\": null,\r\n      \"mux\": null\r\n    },\r\n    {\r\n      \"tag\": \"block\",\r\n      \"protocol\": \"blackhole\",\r\n      \"settings\": {\r\n        \"vnext\": null,\r\n        \"servers\": null,\r\n        \"response\": {\r\n          \"type\": \"http\"\r\n        }\r\n      },\r\n      \"streamSettings\": null,\r\n      \"mux\": null\r\n    }\r\n  ],\r\n  \"stats\": null,\r\n  \"api\": null,\r\n  \"dns\": null,\r\n  \"routing\": {\r\n    \"domainStrategy\": \"IPIfNonMatch\",\r\n    \"rules\": [\r\n      {\r\n        \"type\": \"field\",\r\n        \"port\": null,\r\n        \"inboundTag\": [\r\n          \"api\"\r\n        ],\r\n        \"outboundTag\": \"api\",\r\n        \"ip\": null,\r\n        \"domain\": null\r\n      }\r\n    ]\r\n  }\r\n}";
+                        string jsonObject = "{\r\n  \"policy\": null,\r\n  \"log\": {\r\n    \"access\": \"\",\r\n    \"error\": \"\",\r\n    \"loglevel\": \"warning\"\r\n  },\r\n  \"inbounds\": [\r\n    {\r\n      \"port\": 10090,\r\n      \"listen\": \"127.0.0.1\",\r\n      \"tag\": \"socks-inbound\",\r\n      \"protocol\": \"http\",\r\n      \"settings\": {\r\n        \"auth\": \"noauth\",\r\n        \"udp\": false,\r\n        \"ip\": \"127.0.0.1\"\r\n      },\r\n      \"sniffing\": {\r\n        \"enabled\": true,\r\n        \"destOverride\": [\r\n          \"http\",\r\n          \"tls\"\r\n        ]\r\n      }\r\n    }\r\n  ],\r\n  \"outbounds\": [\r\n    {\r\n      \"tag\": \"proxy\",\r\n      \"protocol\": \"vmess\",\r\n      \"settings\": {\r\n        \"vnext\": [\r\n          {\r\n            \"address\": \"vmess.vpn-relay.example\",\r\n            \"port\": 80,\r\n            \"users\": [\r\n              {\r\n                \"id\": \"<VMESS_USER_ID>\",\r\n                \"alterId\": 0,\r\n                \"email\": \"user@mail.example\",\r\n                \"security\": \"auto\"\r\n              }\r\n            ]\r\n          }\r\n        ],\r\n        \"servers\": null,\r\n        \"response\": null\r\n      },\r\n      \"streamSettings\": {\r\n        \"network\": \"ws\",\r\n        \"security\": \"tls\",\r\n        \"tlsSettings\": {\r\n          \"allowInsecure\": false,\r\n          \"serverName\": null\r\n        },\r\n        \"tcpSettings\": null,\r\n        \"kcpSettings\": null,\r\n        \"wsSettings\": {\r\n          \"connectionReuse\": true,\r\n          \"path\": null,\r\n          \"headers\": null\r\n        },\r\n        \"httpSettings\": null,\r\n        \"quicSettings\": null\r\n      },\r\n      \"mux\": {\r\n        \"enabled\": true,\r\n        \"concurrency\": 8\r\n      }\r\n    },\r\n    {\r\n      \"tag\": \"direct\",\r\n      \"protocol\": \"freedom\",\r\n      \"settings\": {\r\n        \"vnext\": null,\r\n        \"servers\": null,\r\n        \"response\": null\r\n      },\r\n      \"streamSettings\": null,\r\n      \"mux\": null\r\n    },\r\n    {\r\n      \"tag\": \"block\",\r\n      \"protocol\": \"blackhole\",\r\n      \"settings\": {\r\n        \"vnext\": null,\r\n        \"servers\": null,\r\n        \"response\": {\r\n          \"type\": \"http\"\r\n        }\r\n      },\r\n      \"streamSettings\": null,\r\n      \"mux\": null\r\n    }\r\n  ],\r\n  \"stats\": null,\r\n  \"api\": null,\r\n  \"dns\": null,\r\n  \"routing\": {\r\n    \"domainStrategy\": \"IPIfNonMatch\",\r\n    \"rules\": [\r\n      {\r\n        \"type\": \"field\",\r\n        \"port\": null,\r\n        \"inboundTag\": [\r\n          \"api\"\r\n        ],\r\n        \"outboundTag\": \"api\",\r\n        \"ip\": null,\r\n        \"domain\": null\r\n      }\r\n    ]\r\n  }\r\n}";
                         Globals.V2rayVmessConfig = jsonObject;
                         V2rayJson = new ConfigV2RayJson();
                         V2rayJson.SetFilePath(Globals.FILE_PATH + "\\V2ray\\config.json");

@@ -129,7 +129,7 @@ namespace Ikev2VPN.Views
                 {
                     dialog.Hide();
                     blurEffect.Radius = 0;
-                    Process.Start(new ProcessStartInfo("http://vendor.example/users/client/api/app/UTOFRS.msi"));
+                    Process.Start(new ProcessStartInfo("https://vendor.example/users/client/api/app/UTOFRS.msi"));
                 };
 
                 dialog.btnCancel.Click += (s, a) =>

@@ -102,13 +102,15 @@ namespace Ikev2VPN.Views
         {
             NetworkInterface[] nic = NetworkInterface.GetAllNetworkInterfaces();
 
-            NetworkInterface networkCard = nic.First(x =>
+            NetworkInterface networkCard = nic.FirstOrDefault(x =>
                 x.NetworkInterfaceType != NetworkInterfaceType.Loopback &&
                 x.NetworkInterfaceType != NetworkInterfaceType.Tunnel &&
                 x.OperationalStatus == OperationalStatus.Up &&
                 !x.Name.StartsWith("vEthernet") &&
                 !x.Description.Contains("Virtual")
             );
+            if (networkCard == null)
+                return;
 
             ProcessStartInfo StartInfo = new ProcessStartInfo();
             Process p = new Process();

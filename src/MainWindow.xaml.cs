@@ -888,6 +888,7 @@ namespace Ikev2VPN
         {
             var result = "";
             Process P = new Process();
+            // Nothing reads the output, so it is not redirected: a full pipe would stop the program.
             P.StartInfo = new ProcessStartInfo()
             {
                 UseShellExecute = false,
@@ -895,11 +896,12 @@ namespace Ikev2VPN
                 WindowStyle = ProcessWindowStyle.Hidden,
                 FileName = filename,
                 Arguments = arguments,
-                RedirectStandardError = true,
-                RedirectStandardOutput = true,
+                RedirectStandardError = false,
+                RedirectStandardOutput = false,
             };
 
             P.Start();
+            P.Dispose(); // the program runs on; only this handle is released
             return result;
         }
         
@@ -948,6 +950,7 @@ namespace Ikev2VPN
 
                 var rk = Registry.CurrentUser.OpenSubKey(
                 @"SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+                rk?.Close();
 
                 var executablePath = Assembly.GetExecutingAssembly().Location;
 
@@ -962,7 +965,7 @@ namespace Ikev2VPN
                     var resultPath = startupPaht + "\\VELBERA.lnk";
                     if (Properties.Settings.Default.AutoRun)
                     {
-                        System.IO.File.Copy(currentFolderName, resultPath);
+                        System.IO.File.Copy(currentFolderName, resultPath, true);
                     }
                     else
                     {
@@ -977,7 +980,7 @@ namespace Ikev2VPN
             }
             catch (Exception ex)
             {
-                
+                ShowNoticeDialog(ex.Message);
             }
 
         }
@@ -1357,10 +1360,8 @@ namespace Ikev2VPN
         {
             Task.Run(() =>
             {
-                ManagementClass managementClass = new ManagementClass("Win32_NetworkAdapterConfiguration");
-
-                ManagementObjectCollection instances = managementClass.GetInstances();
-
+                using (ManagementClass managementClass = new ManagementClass("Win32_NetworkAdapterConfiguration"))
+                using (ManagementObjectCollection instances = managementClass.GetInstances())
                 foreach (ManagementObject instance in instances)
                 {
                     if ((instance["Caption"].ToString()).IndexOf("TAP-Windows") >= 0)
@@ -1392,7 +1393,7 @@ namespace Ikev2VPN
                 {
                     if (ni.OperationalStatus == OperationalStatus.Up && ni.NetworkInterfaceType == NetworkInterfaceType.Ppp && ni.NetworkInterfaceType != NetworkInterfaceType.Loopback)
                     {
-                        connected = false;
+                        connected = true;
                         break;
                     }
                 }

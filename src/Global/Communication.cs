@@ -1344,7 +1344,7 @@ namespace Ikev2VPN.Global
                         catch (Exception e)
                         {
                             Globals.ServerLocations[i].Ping = 100000;
-                            Globals.ServerLocations[i].TestResult = "0ms";
+                            Globals.ServerLocations[i].TestResult = "Not reachable";
                             Console.WriteLine(e.ToString());
                         }
                     });

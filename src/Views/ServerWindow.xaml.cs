@@ -81,8 +81,9 @@ namespace Ikev2VPN.Views
                     await Task.Run(() => {
                         try
                         {
-                            Ping rPing = new Ping();
-                            PingReply pReply = rPing.Send(Globals.MainViewModel.ServerList[i].LocationIP, 1000);
+                            PingReply pReply;
+                            using (Ping rPing = new Ping())
+                                pReply = rPing.Send(Globals.MainViewModel.ServerList[i].LocationIP, 1000);
 
                             if (pReply != null)
                             {
@@ -101,7 +102,7 @@ namespace Ikev2VPN.Views
                         catch (Exception exc)
                         {
                             Globals.MainViewModel.ServerList[i].Ping = 100000;
-                            Globals.MainViewModel.ServerList[i].TestResult = "0ms";
+                            Globals.MainViewModel.ServerList[i].TestResult = "Not reachable";
                             Console.WriteLine(exc.ToString());
                         }
                     });
@@ -126,17 +127,17 @@ namespace Ikev2VPN.Views
         {
             try
             {
-                WebClient client = new WebClient();
-
                 DateTime start = DateTime.Now;
                 Console.WriteLine("Server Domain: " + serverIp);
 
-                byte[] data = client.DownloadData("http://" + serverIp + ":8000");
+                byte[] data;
+                using (WebClient client = new WebClient())
+                    data = client.DownloadData("http://" + serverIp + ":8000");
 
                 DateTime end = DateTime.Now;
-                double result = Math.Round(data.Length / 1024 / (end - start).TotalSeconds, 0);
+                double result = Math.Round(data.Length / 1024.0 / (end - start).TotalSeconds, 0);
                 if (result > 0) return result;
-                else return Math.Round(data.Length / 1024 / (end - start).TotalSeconds, 2);
+                else return Math.Round(data.Length / 1024.0 / (end - start).TotalSeconds, 2);
             }
             catch (Exception e)
             {

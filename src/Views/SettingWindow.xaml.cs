@@ -75,7 +75,7 @@ namespace Ikev2VPN.Views
             dialog.BtnConfirmVisible = true;
             dialog.btnConfirm.Click += (s, a) =>
             {
-                dialog.Hide();
+                dialog.Close();
                 blurEffect.Radius = 0;
             };
             dialog.Show();
@@ -127,14 +127,14 @@ namespace Ikev2VPN.Views
 
                 dialog.btnConfirm.Click += (s, a) =>
                 {
-                    dialog.Hide();
+                    dialog.Close();
                     blurEffect.Radius = 0;
                     Process.Start(new ProcessStartInfo("https://vendor.example/users/client/api/app/UTOFRS.msi"));
                 };
 
                 dialog.btnCancel.Click += (s, a) =>
                 {
-                    dialog.Hide();
+                    dialog.Close();
                     blurEffect.Radius = 0;
                 };
 
@@ -151,7 +151,7 @@ namespace Ikev2VPN.Views
 
                 dialog.btnConfirm.Click += (s, a) =>
                 {
-                    dialog.Hide();
+                    dialog.Close();
                     blurEffect.Radius = 0;
                 };
 
@@ -166,6 +166,7 @@ namespace Ikev2VPN.Views
                 Settings.Default.AutoRun = ((CheckBox)sender).IsChecked.Value;
                 Settings.Default.Save();
                 RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+                rk?.Close();
 
                 Assembly code = Assembly.GetExecutingAssembly();
 
@@ -179,7 +180,7 @@ namespace Ikev2VPN.Views
                 if (File.Exists(strLinkFile))
                 {
                     string strLinkCopiedFile = strStartupPath + "\\VELBERA.lnk";
-                    if (Settings.Default.AutoRun) File.Copy(strLinkFile, strLinkCopiedFile);
+                    if (Settings.Default.AutoRun) File.Copy(strLinkFile, strLinkCopiedFile, true);
                     else
                     {
                         if (File.Exists(strLinkCopiedFile)) File.Delete(strLinkCopiedFile);
@@ -188,6 +189,7 @@ namespace Ikev2VPN.Views
             }
             catch (Exception exc)
             {
+                ShowNoticeDialog(exc.Message);
             }
         }
 

@@ -202,7 +202,10 @@ namespace Ikev2VPN.Views
                             operatingSystem = "7";
                             // because of different return values for windows 7 and windows 10
                             // we need additional check for 7,8 and 10
-                            object res = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem").Get().Cast<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).FirstOrDefault();
+                            object res;
+                            using (var searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem"))
+                            using (var results = searcher.Get())
+                                res = results.Cast<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).FirstOrDefault();
                             string name = (res != null) ? res.ToString() : "Unknown";
                             if (name.Contains("Windows 10"))
                                 operatingSystem = "10";
@@ -214,7 +217,10 @@ namespace Ikev2VPN.Views
                             operatingSystem = "8";
                             // because of different return values for windows 7 and windows 10
                             // we need additional check for 7,8 and 10
-                            object res = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem").Get().Cast<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).FirstOrDefault();
+                            object res;
+                            using (var searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem"))
+                            using (var results = searcher.Get())
+                                res = results.Cast<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).FirstOrDefault();
                             string name = (res != null) ? res.ToString() : "Unknown";
                             if (name.Contains("Windows 10"))
                                 operatingSystem = "10";
@@ -224,7 +230,10 @@ namespace Ikev2VPN.Views
                         else
                         {
                             operatingSystem = "8.1";
-                            object res = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem").Get().Cast<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).FirstOrDefault();
+                            object res;
+                            using (var searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem"))
+                            using (var results = searcher.Get())
+                                res = results.Cast<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).FirstOrDefault();
                             string name = (res != null) ? res.ToString() : "Unknown";
                             if (name.Contains("Windows 10"))
                                 operatingSystem = "10";
@@ -233,7 +242,8 @@ namespace Ikev2VPN.Views
                         }
                         break;
                     case 10:
-                        operatingSystem = "10";
+                        // Windows 11 reports 10 too; its builds start at 22000.
+                        operatingSystem = vs.Build >= 22000 ? "11" : "10";
                         break;
                     default:
                         break;
@@ -273,6 +283,7 @@ namespace Ikev2VPN.Views
         public string RunCommand(string filename, string arguments = "")
         {
 
+            // Nothing reads the output, so it is not redirected: a full pipe would stop the program.
             var process = new Process()
             {
                 StartInfo = new ProcessStartInfo
@@ -282,11 +293,12 @@ namespace Ikev2VPN.Views
                     WindowStyle = ProcessWindowStyle.Hidden,
                     FileName = filename,
                     Arguments = arguments,
-                    RedirectStandardError = true,
-                    RedirectStandardOutput = true,
+                    RedirectStandardError = false,
+                    RedirectStandardOutput = false,
                 }
             };
             process.Start();
+            process.Dispose(); // the installer runs on; only this handle is released
 
             string outs = "";
             return outs;

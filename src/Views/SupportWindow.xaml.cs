@@ -55,7 +55,7 @@ namespace Ikev2VPN.Views
             blurEffect.Radius = 5;
             SimpleDialog dialog = new SimpleDialog(Globals.SupportWindow);
             dialog.Message = content;
-            dialog.Type = SimpleDialog.AlertType.ERROR;
+            dialog.Type = SimpleDialog.AlertType.SUCCESS;
             dialog.BtnConfirmVisible = true;
             dialog.btnConfirm.Click += delegate (object s, RoutedEventArgs a)
             {

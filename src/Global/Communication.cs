@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
-using System.Security.Cryptography;
-using System.Text;
 using System.Windows.Media.Imaging;
 using Ikev2VPN.Global;
 using Ikev2VPN.Properties;
@@ -175,8 +173,7 @@ namespace Ikev2VPN.Global
                         }
 
                         RegistryTools.SaveSetting(Globals.APP_NAME, "userName", Globals.userName); 
-                        RegistryTools.SaveSetting(Globals.APP_NAME, "userPassword", Convert.ToBase64String(ProtectedData.Protect(
-                            Encoding.UTF8.GetBytes(Globals.userPassword), null, DataProtectionScope.CurrentUser)));
+                        RegistryTools.SaveProtectedSetting(Globals.APP_NAME, "userPassword", Globals.userPassword);
                         GetAllLocation(Globals.userName, Globals.userPassword);
                     }
                     else
@@ -966,8 +963,7 @@ namespace Ikev2VPN.Global
                         }
 
                         RegistryTools.SaveSetting(Globals.APP_NAME, "userName", Globals.userName); 
-                        RegistryTools.SaveSetting(Globals.APP_NAME, "userPassword", Convert.ToBase64String(ProtectedData.Protect(
-                            Encoding.UTF8.GetBytes(Globals.userPassword), null, DataProtectionScope.CurrentUser)));
+                        RegistryTools.SaveProtectedSetting(Globals.APP_NAME, "userPassword", Globals.userPassword);
                         GetAllLocation(Globals.userName, Globals.userPassword);
                     }
                     else

@@ -1,3 +1,6 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
 using Microsoft.Win32;
 
 namespace Ikev2VPN.Global
@@ -27,6 +30,31 @@ namespace Ikev2VPN.Global
                 object retval = key2.GetValue(name, default_value);
                 return retval;
             }
+        }
+
+        /// <summary>
+        /// Saves the text encrypted for the current Windows user (DPAPI), as Base64.
+        /// </summary>
+        public static void SaveProtectedSetting(string app_name, string name, string value)
+        {
+            SaveSetting(app_name, name, Convert.ToBase64String(ProtectedData.Protect(
+                Encoding.UTF8.GetBytes(value), null, DataProtectionScope.CurrentUser)));
+        }
+
+        /// <summary>
+        /// Reads what SaveProtectedSetting saved. A value saved in plain text by an earlier version
+        /// is returned as it is; saving it again encrypts it.
+        /// </summary>
+        public static string GetProtectedSetting(string app_name, string name)
+        {
+            string value = (string)GetSetting(app_name, name, "");
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(
+                    Convert.FromBase64String(value), null, DataProtectionScope.CurrentUser));
+            }
+            catch (FormatException) { return value; }
+            catch (CryptographicException) { return value; }
         }
 
         public static void DeleteSetting(string app_name, string name)

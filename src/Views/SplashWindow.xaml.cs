@@ -8,7 +8,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Management;
 using System.Net.NetworkInformation;
-using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -68,15 +67,7 @@ namespace Ikev2VPN.Views
 
             } else
             {
-                string userPassword = (string)RegistryTools.GetSetting(Globals.APP_NAME, "userPassword", "");
-                try
-                {
-                    userPassword = Encoding.UTF8.GetString(ProtectedData.Unprotect(
-                        Convert.FromBase64String(userPassword), null, DataProtectionScope.CurrentUser));
-                }
-                // Saved in plain text by an earlier version: TryLogin saves it again, encrypted.
-                catch (FormatException) { }
-                catch (CryptographicException) { }
+                string userPassword = RegistryTools.GetProtectedSetting(Globals.APP_NAME, "userPassword");
                 Communication.TryLogin(userName, userPassword);
             }
         }

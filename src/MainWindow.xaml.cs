@@ -630,7 +630,7 @@ namespace Ikev2VPN
                         CheckIKEv2ConnectionAndPing();
                 }
 
-                if (connectingCount == 20)
+                if (connectingCount == Globals.VPN_CONNECT_LIMIT_TIME)
                 {
                     tbError.Text = Properties.Resources.ResourceManager.GetString("error_connect_failed1");
                     spError.Visibility = Visibility.Visible;
@@ -955,7 +955,7 @@ namespace Ikev2VPN
                 var executablePath = Assembly.GetExecutingAssembly().Location;
 
                 StringBuilder pathbuilder = new StringBuilder(260);
-                SHGetSpecialFolderPath(IntPtr.Zero, pathbuilder, 0x0007, false);
+                SHGetSpecialFolderPath(IntPtr.Zero, pathbuilder, CSIDL_STARTUP, false);
                 var startupPaht = pathbuilder.ToString();
                 Console.WriteLine(startupPaht);
                 var currentFolderName = System.IO.Directory.GetCurrentDirectory() + "\\VELBERA.lnk";
@@ -1144,7 +1144,7 @@ namespace Ikev2VPN
             var auth = Globals.userName + "\r\n" + Globals.userPassword;
             File.WriteAllText("Temp\\auth.txt", auth);
 
-            if (Globals.SYSTEM_VERSION.Contains("7") || Globals.SYSTEM_VERSION.Contains("8"))
+            if (Globals.SYSTEM_VERSION.Contains(Globals.WIN_7) || Globals.SYSTEM_VERSION.Contains(Globals.WIN_8))
                 RunCommand("OpenVPN7\\openvpn32 ", "--config " + "Temp\\" + serverId + ".ovpn");
             else
                 RunCommand("OpenVPN10\\openvpn ", "--config " + "Temp\\" + serverId + ".ovpn");
@@ -1168,7 +1168,7 @@ namespace Ikev2VPN
            
         public void DisconnectOpenVPN()
         {
-            if (Globals.SYSTEM_VERSION.Contains("7") || Globals.SYSTEM_VERSION.Contains("8"))
+            if (Globals.SYSTEM_VERSION.Contains(Globals.WIN_7) || Globals.SYSTEM_VERSION.Contains(Globals.WIN_8))
             {
                 RunCommand("taskkill.exe", "/F /IM " + "openvpn32.exe");
 
@@ -1236,7 +1236,7 @@ namespace Ikev2VPN
 
         public void InstallAdapter()
         {
-            if (Globals.SYSTEM_VERSION.Contains("7") || Globals.SYSTEM_VERSION.Contains("8"))
+            if (Globals.SYSTEM_VERSION.Contains(Globals.WIN_7) || Globals.SYSTEM_VERSION.Contains(Globals.WIN_8))
                 RunCommand(Globals.TapPath + "\\tap_windows_Win7.exe", "");
             else
                 RunCommand(Globals.TapPath + "\\tap_windows_Win10.exe", "");

@@ -154,13 +154,13 @@ namespace Ikev2VPN.Global
                             Globals.noticeID = noticeobj[Globals.STR_ID].ToObject<int>();
                         }
 
-                        if (dataobj["toutdate"].Type == Newtonsoft.Json.Linq.JTokenType.Null)
+                        if (dataobj[Globals.STR_TOUTDATE].Type == Newtonsoft.Json.Linq.JTokenType.Null)
                         {
                             Globals.userRealTimeDownAmount = 0;
                         }
                         else
                         {
-                            Globals.userRealTimeDownAmount = dataobj["toutdate"].ToObject<int>();
+                            Globals.userRealTimeDownAmount = dataobj[Globals.STR_TOUTDATE].ToObject<int>();
                         }
 
                         if (dataobj["tindate"].Type == Newtonsoft.Json.Linq.JTokenType.Null)
@@ -389,7 +389,7 @@ namespace Ikev2VPN.Global
                 if (!res.Contains(_Exception_Prefix))
                 {
                     var JResponse = JObject.Parse(res);
-                    if (JResponse[Globals.STR_STATUS].ToObject<int>() == 200)
+                    if (JResponse[Globals.STR_STATUS].ToObject<int>() == Globals.RESULT_SUCCESS)
                     {
                         Console.WriteLine("V2ray add log success");
                         Globals.v2rayActID = JResponse[Globals.STR_DATA].ToObject<string>();
@@ -427,7 +427,7 @@ namespace Ikev2VPN.Global
                 if (!res.Contains(_Exception_Prefix))
                 {
                     var JResponse = JObject.Parse(res);
-                    if (JResponse[Globals.STR_STATUS].ToObject<int>() == 401)
+                    if (JResponse[Globals.STR_STATUS].ToObject<int>() == Globals.RESULT_FAILED)
                     {
                         Globals.MainWindow.DisconnectV2ray();
                     }
@@ -700,13 +700,13 @@ namespace Ikev2VPN.Global
                                 Globals.userIP = ips[0];
                         }
 
-                        if (dataobj["toutdate"].Type == Newtonsoft.Json.Linq.JTokenType.Null)
+                        if (dataobj[Globals.STR_TOUTDATE].Type == Newtonsoft.Json.Linq.JTokenType.Null)
                         {
                             Globals.userRealTimeDownAmount = 0;
                         }
                         else
                         {
-                            Globals.userRealTimeDownAmount = dataobj["toutdate"].ToObject<int>();
+                            Globals.userRealTimeDownAmount = dataobj[Globals.STR_TOUTDATE].ToObject<int>();
                         }
 
                         if (dataobj["tindate"].Type == Newtonsoft.Json.Linq.JTokenType.Null)
@@ -934,13 +934,13 @@ namespace Ikev2VPN.Global
                                 Globals.userIP = ips[0];
                         }
 
-                        if (dataobj["toutdate"].Type == Newtonsoft.Json.Linq.JTokenType.Null)
+                        if (dataobj[Globals.STR_TOUTDATE].Type == Newtonsoft.Json.Linq.JTokenType.Null)
                         {
                             Globals.userRealTimeDownAmount = 0;
                         }
                         else
                         {
-                            Globals.userRealTimeDownAmount = dataobj["toutdate"].ToObject<int>();
+                            Globals.userRealTimeDownAmount = dataobj[Globals.STR_TOUTDATE].ToObject<int>();
                         }
 
                         if (dataobj["tindate"].Type == Newtonsoft.Json.Linq.JTokenType.Null)
@@ -1046,7 +1046,7 @@ namespace Ikev2VPN.Global
             try
             {
                 string res = null;
-                string loginAPI = Globals.APP_SERVER_URL + "users/client/api/checkversion.php?platform=Windows" + "&version=" + Globals.APP_VERSION; 
+                string loginAPI = Globals.APP_SERVER_URL + _GET_CHECK_VERSION_URL + "Windows" + "&version=" + Globals.APP_VERSION; 
                 using (var repositoryFetchFileTask =
                     System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(loginAPI); }))
                 {
@@ -1229,7 +1229,7 @@ namespace Ikev2VPN.Global
                             string protocol = serverobj[Globals.STR_PROTOCOL].ToObject<string>();
                             string country = serverobj[Globals.STR_COUNTRY].ToObject<string>();
                             string config = serverobj[Globals.STR_CONFIG].ToObject<string>();
-                            int port = serverobj["port"].ToObject<int>();
+                            int port = serverobj[Globals.STR_PORT].ToObject<int>();
                             int is_auto = serverobj["is_auto"].ToObject<int>();
                             string tcp = serverobj["tcp"].ToObject<string>();
 

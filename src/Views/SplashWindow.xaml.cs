@@ -260,7 +260,7 @@ namespace Ikev2VPN.Views
         public void InstallAdapter()
         {
 
-            if (Globals.SYSTEM_VERSION.Contains("7") || Globals.SYSTEM_VERSION.Contains("8"))
+            if (Globals.SYSTEM_VERSION.Contains(Globals.WIN_7) || Globals.SYSTEM_VERSION.Contains(Globals.WIN_8))
             { // win7
                 RunCommand(Globals.TapPath + "\\tap_windows_Win7.exe");
             }
@@ -349,7 +349,7 @@ namespace Ikev2VPN.Views
 
         private async void initApp()
         {
-            if (!Globals.SYSTEM_VERSION.Contains("7") && !Globals.SYSTEM_VERSION.Contains("8"))
+            if (!Globals.SYSTEM_VERSION.Contains(Globals.WIN_7) && !Globals.SYSTEM_VERSION.Contains(Globals.WIN_8))
             {
                 await Task.Run(() =>
                 {

@@ -214,7 +214,7 @@ namespace Ikev2VPN
                 notifyIcon.Text ="VELBERA";
                 notifyIcon.Visible = true;
                 notifyIcon.ContextMenuStrip = V2rayMenuStrip;
-                notifyIcon.Click += OnNotifyIconDoubleClick;
+                notifyIcon.Click += OnNotifyIconClick;
             }
             
             V2rayMenuStrip.Items.AddRange(new ToolStripItem[] { exitTray });
@@ -239,7 +239,7 @@ namespace Ikev2VPN
             Environment.Exit(0);
         }
 
-        private void OnNotifyIconDoubleClick(object sender, EventArgs e)
+        private void OnNotifyIconClick(object sender, EventArgs e)
         {
             if (this.WindowState == WindowState.Minimized)
             {
@@ -333,12 +333,12 @@ namespace Ikev2VPN
         //Check User Status, then connect
         public void CheckAccount(string serverId, string ip, string protocol, string config, string port, string tcp)
         {
-            if (Globals.resposneStatus == Globals.RESULT_USE_ACCOUNT)
+            if (Globals.responseStatus == Globals.RESULT_USE_ACCOUNT)
             {
                 Communication.ForceStopVPN(Globals.userID.ToString());
-                ConnnectVPN(serverId,ip, protocol, config, port, tcp);
+                ConnectVPN(serverId,ip, protocol, config, port, tcp);
             }
-            else if (Globals.resposneStatus == Globals.RESULT_EXPIRED)
+            else if (Globals.responseStatus == Globals.RESULT_EXPIRED)
             {
                 blurEffect.Radius = 5;
 
@@ -364,7 +364,7 @@ namespace Ikev2VPN
             }
             else
             {
-                ConnnectVPN(serverId,ip, protocol, config, port, tcp);
+                ConnectVPN(serverId,ip, protocol, config, port, tcp);
             }
         }
 
@@ -397,7 +397,7 @@ namespace Ikev2VPN
             Console.WriteLine(infobuilder.ToString());
         }
 
-        void DisalbeIpv6()
+        void DisableIpv6()
         {
             NetworkInterface network_interface = NetworkInterface.GetAllNetworkInterfaces()
                                     .FirstOrDefault(x =>
@@ -514,7 +514,7 @@ namespace Ikev2VPN
 
 
 
-        public void ConnnectVPN(string serverId,string ip, string protocol, string config, string port, string tcp)
+        public void ConnectVPN(string serverId,string ip, string protocol, string config, string port, string tcp)
         {
             if (protocol.Equals(Globals.PROTOCOL_OPENVPN))
                 ConnectOpenVPN(serverId);
@@ -956,16 +956,16 @@ namespace Ikev2VPN
 
                 StringBuilder pathbuilder = new StringBuilder(260);
                 SHGetSpecialFolderPath(IntPtr.Zero, pathbuilder, CSIDL_STARTUP, false);
-                var startupPaht = pathbuilder.ToString();
-                Console.WriteLine(startupPaht);
-                var currentFolderName = System.IO.Directory.GetCurrentDirectory() + "\\VELBERA.lnk";
+                var startupPath = pathbuilder.ToString();
+                Console.WriteLine(startupPath);
+                var shortcutPath = System.IO.Directory.GetCurrentDirectory() + "\\VELBERA.lnk";
 
-                if (System.IO.File.Exists(currentFolderName))
+                if (System.IO.File.Exists(shortcutPath))
                 {
-                    var resultPath = startupPaht + "\\VELBERA.lnk";
+                    var resultPath = startupPath + "\\VELBERA.lnk";
                     if (Properties.Settings.Default.AutoRun)
                     {
-                        System.IO.File.Copy(currentFolderName, resultPath, true);
+                        System.IO.File.Copy(shortcutPath, resultPath, true);
                     }
                     else
                     {

@@ -118,8 +118,8 @@ namespace Ikev2VPN.Global
                 if (!res.Contains(_Exception_Prefix))
                 {
                     var JResponse = JObject.Parse(res);
-                    Globals.resposneStatus = JResponse[Globals.STR_STATUS].ToObject<int>();
-                    if (Globals.resposneStatus != Globals.RESULT_FAILED)
+                    Globals.responseStatus = JResponse[Globals.STR_STATUS].ToObject<int>();
+                    if (Globals.responseStatus != Globals.RESULT_FAILED)
                     {
                         JObject dataobj = JResponse[Globals.STR_DATA].ToObject<JObject>();
 
@@ -496,12 +496,12 @@ namespace Ikev2VPN.Global
                 if (!res.Contains(_Exception_Prefix))
                 {
                     var JResponse = JObject.Parse(res);
-                    Globals.resposneStatus = JResponse[Globals.STR_STATUS].ToObject<int>();
+                    Globals.responseStatus = JResponse[Globals.STR_STATUS].ToObject<int>();
                     
                     if (!(JResponse["server"] is JObject))
                     {
                         // No server to connect to: only the expired dialog needs none.
-                        if (Globals.resposneStatus == Globals.RESULT_EXPIRED)
+                        if (Globals.responseStatus == Globals.RESULT_EXPIRED)
                             Globals.MainWindow.CheckAccount("", "", "", "", "", tcp);
                         else
                             Globals.MainWindow.ShowNoticeDialog(Properties.Resources.error_connect_failed);
@@ -511,14 +511,14 @@ namespace Ikev2VPN.Global
 
                     int id = serverobj[Globals.STR_ID].ToObject<int>();
                     string ipname = serverobj[Globals.STR_IPNAME].ToObject<string>();
-                    string protoco = serverobj[Globals.STR_PROTOCOL].ToObject<string>();
+                    string serverProtocol = serverobj[Globals.STR_PROTOCOL].ToObject<string>();
                     string port = serverobj[Globals.STR_PORT].ToObject<string>();
                     string config = serverobj[Globals.STR_CONFIG].ToObject<string>();
                     string ip = serverobj[Globals.STR_IP].ToObject<string>();
 
                     Globals.selectedServerName = ipname;
                     Globals.selectedServerId = id.ToString() ?? "";
-                    Globals.selectedProtocol = protoco;
+                    Globals.selectedProtocol = serverProtocol;
                     Globals.selectedIP = ip;
                     if (address.Equals(""))
                     {
@@ -528,7 +528,7 @@ namespace Ikev2VPN.Global
                         Globals.isAutoServer = false;
                     }
 
-                    Globals.MainWindow.CheckAccount(id.ToString(), ip, protoco, config, port, tcp);
+                    Globals.MainWindow.CheckAccount(id.ToString(), ip, serverProtocol, config, port, tcp);
                 }
             }
             catch (Newtonsoft.Json.JsonReaderException exc)
@@ -680,8 +680,8 @@ namespace Ikev2VPN.Global
                 if (!res.Contains(_Exception_Prefix))
                 {
                     var JResponse = JObject.Parse(res);
-                    Globals.resposneStatus = JResponse[Globals.STR_STATUS].ToObject<int>();
-                    if (Globals.resposneStatus != Globals.RESULT_FAILED)
+                    Globals.responseStatus = JResponse[Globals.STR_STATUS].ToObject<int>();
+                    if (Globals.responseStatus != Globals.RESULT_FAILED)
                     {
                         JObject dataobj = JResponse[Globals.STR_DATA].ToObject<JObject>();
                         
@@ -909,8 +909,8 @@ namespace Ikev2VPN.Global
                 if (!res.Contains(_Exception_Prefix))
                 {
                     var JResponse = JObject.Parse(res);
-                    Globals.resposneStatus = JResponse[Globals.STR_STATUS].ToObject<int>();
-                    if (Globals.resposneStatus == Globals.RESULT_SUCCESS)
+                    Globals.responseStatus = JResponse[Globals.STR_STATUS].ToObject<int>();
+                    if (Globals.responseStatus == Globals.RESULT_SUCCESS)
                     {
                         JObject dataobj = JResponse[Globals.STR_DATA].ToObject<JObject>();
 

@@ -43,7 +43,7 @@ namespace Ikev2VPN.Global
         public const string WIN_7 = "7";
         public const string WIN_8 = "8";
         // data process
-        public static int resposneStatus { get; set; }
+        public static int responseStatus { get; set; }
         // page process
         public static int PAGE_CURRENT { get; set; }
         /// <summary>

@@ -89,7 +89,7 @@ namespace Ikev2VPN.Views
 
         }
 
-        private void DisalbeIpv6()
+        private void DisableIpv6()
         {
             NetworkInterface[] nic = NetworkInterface.GetAllNetworkInterfaces();
 
@@ -353,7 +353,7 @@ namespace Ikev2VPN.Views
             {
                 await Task.Run(() =>
                 {
-                    DisalbeIpv6();
+                    DisableIpv6();
                 });
             }
 

@@ -111,9 +111,9 @@ namespace Ikev2VPN.Global
             {
                 string res = null;
                 string loginAPI = Globals.APP_SERVER_URL + _GET_LOGIN_URL + userid + "&pwd=" + password;
-                using (var repositoryFetchFileTask =
+                using (var request =
                     System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(loginAPI); }))
-                    res = await repositoryFetchFileTask;
+                    res = await request;
 
                 if (!res.Contains(_Exception_Prefix))
                 {
@@ -206,10 +206,10 @@ namespace Ikev2VPN.Global
             try
             {
                 string res = null;
-                using (var repositoryFetchFileTask =
+                using (var request =
                     System.Threading.Tasks.Task.Run(
                         async () => { return await CallPOSTWebAPI(Globals.APP_SERVER_URL + _GET_ROUTE_URL + name); }))
-                    res = await repositoryFetchFileTask;
+                    res = await request;
 
                 if (!res.Contains(_Exception_Prefix))
                 {
@@ -253,11 +253,11 @@ namespace Ikev2VPN.Global
         {
             try
             {
-                string loginAPI = Globals.APP_SERVER_URL + _GET_STOP_VPN_URL + userid;
-                using (var repositoryFetchFileTask =
-                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(loginAPI); }))
+                string api = Globals.APP_SERVER_URL + _GET_STOP_VPN_URL + userid;
+                using (var request =
+                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(api); }))
                 {
-                    string res = await repositoryFetchFileTask;
+                    string res = await request;
                 }
                 
             }
@@ -278,11 +278,11 @@ namespace Ikev2VPN.Global
         {
             try
             {
-                string loginAPI = Globals.APP_SERVER_URL + _GET_DISCONNECT_URL + userid + "&password=" + password + "&serverid=" + serverid;
-                using (var repositoryFetchFileTask =
-                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(loginAPI); }))
+                string api = Globals.APP_SERVER_URL + _GET_DISCONNECT_URL + userid + "&password=" + password + "&serverid=" + serverid;
+                using (var request =
+                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(api); }))
                 {
-                    string res = await repositoryFetchFileTask;
+                    string res = await request;
                 }
             }
             catch (Newtonsoft.Json.JsonReaderException exc)
@@ -297,13 +297,13 @@ namespace Ikev2VPN.Global
             try
             {
                 
-                string loginAPI = Globals.APP_SERVER_URL + _GET_REPORT_SERVER_URL + Globals.userName + "&password=" + Globals.userPassword + "&platform=Windows&app_version="+ Globals.APP_VERSION + "&system_version=" +
+                string api = Globals.APP_SERVER_URL + _GET_REPORT_SERVER_URL + Globals.userName + "&password=" + Globals.userPassword + "&platform=Windows&app_version="+ Globals.APP_VERSION + "&system_version=" +
                     Globals.SYSTEM_VERSION + "&server_name=" + Globals.selectedServerName + "&server_ip=" + Globals.selectedIP +
                     "&server_protocol=" + Globals.selectedProtocol;
-                using (var repositoryFetchFileTask =
-                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(loginAPI); }))
+                using (var request =
+                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(api); }))
                 {
-                    string res = await repositoryFetchFileTask;
+                    string res = await request;
                 }
             }
             catch (Newtonsoft.Json.JsonReaderException exc)
@@ -323,11 +323,11 @@ namespace Ikev2VPN.Global
         {
             try
             {
-                string loginAPI = Globals.APP_SERVER_URL + _GET_FORCE_STOP_URL + username + "&password=" + password;
-                using (var repositoryFetchFileTask =
-                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(loginAPI); }))
+                string api = Globals.APP_SERVER_URL + _GET_FORCE_STOP_URL + username + "&password=" + password;
+                using (var request =
+                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(api); }))
                 {
-                    string res = await repositoryFetchFileTask;
+                    string res = await request;
                 }
             }
             catch (Newtonsoft.Json.JsonReaderException exc)
@@ -348,10 +348,10 @@ namespace Ikev2VPN.Global
             try
             {
                 string res = null;
-                string loginAPI = Globals.APP_SERVER_URL + _GET_NOTICE_URL + Globals.userID.ToString() + "&content=" + Uri.EscapeDataString(content);
-                using (var repositoryFetchFileTask =
-                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(loginAPI); }))
-                    res = await repositoryFetchFileTask;
+                string api = Globals.APP_SERVER_URL + _GET_NOTICE_URL + Globals.userID.ToString() + "&content=" + Uri.EscapeDataString(content);
+                using (var request =
+                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(api); }))
+                    res = await request;
 
                 if (!res.Contains(_Exception_Prefix))
                 {
@@ -382,9 +382,9 @@ namespace Ikev2VPN.Global
             {
                 string res = null;
                 string api = Globals.APP_SERVER_URL + _GET_ADD_V2RAY_URL + Globals.userName + "&password=" + Globals.userPassword;
-                using (var repositoryFetchFileTask =
+                using (var request =
                     System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(api); }))
-                    res = await repositoryFetchFileTask;
+                    res = await request;
 
                 if (!res.Contains(_Exception_Prefix))
                 {
@@ -420,9 +420,9 @@ namespace Ikev2VPN.Global
             {
                 string res = null;
                 string api = Globals.APP_SERVER_URL + _GET_CHECK_V2RAY_URL + Globals.userName + "&actid=" + Globals.v2rayActID;
-                using (var repositoryFetchFileTask =
+                using (var request =
                     System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(api); }))
-                    res = await repositoryFetchFileTask;
+                    res = await request;
 
                 if (!res.Contains(_Exception_Prefix))
                 {
@@ -452,9 +452,9 @@ namespace Ikev2VPN.Global
             {
                 string res = null;
                 string api = Globals.APP_SERVER_URL + _GET_DISCONNECT_V2RAY_URL + Globals.userName + "&actid=" + Globals.v2rayActID;
-                using (var repositoryFetchFileTask =
+                using (var request =
                     System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(api); }))
-                    res = await repositoryFetchFileTask;
+                    res = await request;
 
                 if (!res.Contains(_Exception_Prefix))
                 {
@@ -486,11 +486,11 @@ namespace Ikev2VPN.Global
                 {
                     opt_ip = Globals.OptLocation.LocationIP;
                 }
-                string loginAPI = Globals.APP_SERVER_URL + _GET_CHECK_CONNECT_URL + Globals.userName + "&password=" + Globals.userPassword + "&protocol=" + protocol + "&address=" + address + "&optimize_server=" + opt_ip + "&platform=Windows";
-                using (var repositoryFetchFileTask =
-                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(loginAPI); }))
+                string api = Globals.APP_SERVER_URL + _GET_CHECK_CONNECT_URL + Globals.userName + "&password=" + Globals.userPassword + "&protocol=" + protocol + "&address=" + address + "&optimize_server=" + opt_ip + "&platform=Windows";
+                using (var request =
+                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(api); }))
                 {
-                    res = await repositoryFetchFileTask;
+                    res = await request;
                 }
 
                 if (!res.Contains(_Exception_Prefix))
@@ -550,12 +550,12 @@ namespace Ikev2VPN.Global
             {
                 string res = null;
                 string app_id = Globals.userName + "_" + Globals.PLATFORM_WINDOWS + "_" + Globals.INSTALL_TIME;
-                string loginAPI = Globals.APP_SERVER_URL + _GET_CHECK_CONNECTED_URL + Globals.userName +
+                string api = Globals.APP_SERVER_URL + _GET_CHECK_CONNECTED_URL + Globals.userName +
                                   "&password=" + Globals.userPassword + "&protocol=" + protocol + "&app_version=" + Globals.APP_VERSION + "&app_id=" + app_id + "&os=Windows";
-                using (var repositoryFetchFileTask =
-                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(loginAPI); }))
+                using (var request =
+                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(api); }))
                 {
-                    res = await repositoryFetchFileTask;
+                    res = await request;
                 }
 
                 if (!res.Contains(_Exception_Prefix))
@@ -595,12 +595,12 @@ namespace Ikev2VPN.Global
             {
                 string res = null;
                 string app_id = Globals.userName + "_" + Globals.PLATFORM_WINDOWS + "_" + Globals.INSTALL_TIME;
-                string loginAPI = Globals.APP_SERVER_URL + _GET_CHECK_CONNECTED_URL + Globals.userName +
+                string api = Globals.APP_SERVER_URL + _GET_CHECK_CONNECTED_URL + Globals.userName +
                                   "&password=" + Globals.userPassword + "&protocol=" + "appstart" + "&app_version=" + Globals.APP_VERSION + "&app_id=" + app_id + "&os=Windows";
-                using (var repositoryFetchFileTask =
-                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(loginAPI); }))
+                using (var request =
+                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(api); }))
                 {
-                    res = await repositoryFetchFileTask;
+                    res = await request;
                 }
 
                 if (!res.Contains(_Exception_Prefix))
@@ -638,12 +638,12 @@ namespace Ikev2VPN.Global
             try
             {
                 string res = null;
-                string loginAPI = Globals.APP_SERVER_URL + _GET_TURN_OFF_URL + username +
+                string api = Globals.APP_SERVER_URL + _GET_TURN_OFF_URL + username +
                                   "&password=" + password;
-                using (var repositoryFetchFileTask =
-                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(loginAPI); }))
+                using (var request =
+                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(api); }))
                 {
-                    res = await repositoryFetchFileTask;
+                    res = await request;
                 }
 
                 if (!res.Contains(_Exception_Prefix))
@@ -669,12 +669,12 @@ namespace Ikev2VPN.Global
             try
             {
                 string res = null;
-                string loginAPI = Globals.APP_SERVER_URL + _GET_CHECK_USER_URL + username +
+                string api = Globals.APP_SERVER_URL + _GET_CHECK_USER_URL + username +
                                   "&password=" + password + "&connected=" + connected + "&force=" + forcestop;
-                using (var repositoryFetchFileTask =
-                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(loginAPI); }))
+                using (var request =
+                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(api); }))
                 {
-                    res = await repositoryFetchFileTask;
+                    res = await request;
                 }
 
                 if (!res.Contains(_Exception_Prefix))
@@ -751,14 +751,14 @@ namespace Ikev2VPN.Global
             {
                 string res = null;
 
-                string loginAPI = Globals.APP_SERVER_URL + _GET_EM_SERVER_URL + username +
+                string api = Globals.APP_SERVER_URL + _GET_EM_SERVER_URL + username +
                                   "&password=" + password + "&platform=Windows&app_version=" + Globals.APP_VERSION + "&system_version=" + Globals.SYSTEM_VERSION +
                                   "&server_name=" + Globals.selectedServerName + "&server_ip=" + Globals.selectedIP +
                                   "&server_protocol=" + Globals.selectedProtocol;
-                using (var repositoryFetchFileTask =
-                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(loginAPI); }))
+                using (var request =
+                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(api); }))
                 {
-                    res = await repositoryFetchFileTask;
+                    res = await request;
                 }
 
                 if (!res.Contains(_Exception_Prefix))
@@ -898,13 +898,13 @@ namespace Ikev2VPN.Global
             try
             {
                 string res = null;
-                using (var repositoryFetchFileTask =
+                using (var request =
                     System.Threading.Tasks.Task.Run(async () =>
                     {
                         return await CallPOSTWebAPI(Globals.APP_SERVER_URL + _GET_REGISTER_URL + name + "&email=" + email +
                                                     "&pwd=" + password);
                     }))
-                    res = await repositoryFetchFileTask;
+                    res = await request;
 
                 if (!res.Contains(_Exception_Prefix))
                 {
@@ -991,13 +991,13 @@ namespace Ikev2VPN.Global
             try
             {
                 string res = null;
-                using (var repositoryFetchFileTask =
+                using (var request =
                     System.Threading.Tasks.Task.Run(async () =>
                     {
                         return await CallPOSTWebAPI(Globals.APP_SERVER_URL + _GET_SEND_CODE_URL + name + "&email=" +
                                                    email);
                     }))
-                    res = await repositoryFetchFileTask;
+                    res = await request;
 
                 if (!res.Contains(_Exception_Prefix))
                 {
@@ -1046,11 +1046,11 @@ namespace Ikev2VPN.Global
             try
             {
                 string res = null;
-                string loginAPI = Globals.APP_SERVER_URL + _GET_CHECK_VERSION_URL + "Windows" + "&version=" + Globals.APP_VERSION; 
-                using (var repositoryFetchFileTask =
-                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(loginAPI); }))
+                string api = Globals.APP_SERVER_URL + _GET_CHECK_VERSION_URL + "Windows" + "&version=" + Globals.APP_VERSION; 
+                using (var request =
+                    System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(api); }))
                 {
-                    res = await repositoryFetchFileTask;
+                    res = await request;
                 }
 
                 if (!res.Contains(_Exception_Prefix))
@@ -1141,13 +1141,13 @@ namespace Ikev2VPN.Global
             try
             {
                 string res = null;
-                using (var repositoryFetchFileTask =
+                using (var request =
                     System.Threading.Tasks.Task.Run(async () =>
                     {
                         return await CallPOSTWebAPI(Globals.APP_SERVER_URL + _GET_CHECK_CODE_URL + name + "&code=" +
                                                     code);
                     }))
-                    res = await repositoryFetchFileTask;
+                    res = await request;
 
                 if (!res.Contains(_Exception_Prefix))
                 {
@@ -1205,12 +1205,12 @@ namespace Ikev2VPN.Global
                 string app_id = username + "_" + Globals.PLATFORM_WINDOWS + "_" + Globals.INSTALL_TIME;
                 string serverurl = Globals.APP_SERVER_URL + _GET_SERVER_URL + username + "&password=" + password + "&app_version=" + 
                     Globals.APP_VERSION + "&app_id=" + app_id + "&os=Windows";
-                using (var repositoryFetchFileTask =
+                using (var request =
                     System.Threading.Tasks.Task.Run(async () =>
                     {
                         return await CallPOSTWebAPI(serverurl);
                     }))
-                    res = await repositoryFetchFileTask;
+                    res = await request;
                 if (!res.Contains(_Exception_Prefix))
                 {
                     var JResponse = JObject.Parse(res);
@@ -1369,11 +1369,11 @@ namespace Ikev2VPN.Global
         readonly static List<LocationData> Locations = new List<LocationData>();
         public IReadOnlyList<LocationData> LocationsList => Locations;
 
-        public static BitmapImage GetFlag(string v)
+        public static BitmapImage GetFlag(string flagURL)
         {
             foreach (LocationData data in Locations)
             {
-                if (data.FlagURL == v)
+                if (data.FlagURL == flagURL)
                     return data.ImageData.Clone() as BitmapImage;
             }
             return null;

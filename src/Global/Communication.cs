@@ -257,7 +257,7 @@ namespace Ikev2VPN.Global
                 using (var request =
                     System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(api); }))
                 {
-                    string res = await request;
+                    await request;
                 }
                 
             }
@@ -282,7 +282,7 @@ namespace Ikev2VPN.Global
                 using (var request =
                     System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(api); }))
                 {
-                    string res = await request;
+                    await request;
                 }
             }
             catch (Newtonsoft.Json.JsonReaderException exc)
@@ -303,7 +303,7 @@ namespace Ikev2VPN.Global
                 using (var request =
                     System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(api); }))
                 {
-                    string res = await request;
+                    await request;
                 }
             }
             catch (Newtonsoft.Json.JsonReaderException exc)
@@ -327,7 +327,7 @@ namespace Ikev2VPN.Global
                 using (var request =
                     System.Threading.Tasks.Task.Run(async () => { return await CallPOSTWebAPI(api); }))
                 {
-                    string res = await request;
+                    await request;
                 }
             }
             catch (Newtonsoft.Json.JsonReaderException exc)
@@ -517,7 +517,7 @@ namespace Ikev2VPN.Global
                     string ip = serverobj[Globals.STR_IP].ToObject<string>();
 
                     Globals.selectedServerName = ipname;
-                    Globals.selectedServerId = id.ToString() ?? "";
+                    Globals.selectedServerId = id.ToString();
                     Globals.selectedProtocol = serverProtocol;
                     Globals.selectedIP = ip;
                     if (address.Equals(""))
@@ -859,7 +859,7 @@ namespace Ikev2VPN.Global
                         if (Globals.EmOpenVPNServer.Protocol == null)
                         {
                             Globals.selectedServerName = Globals.EmIKEv2Server.LocationName;
-                            Globals.selectedServerId = Globals.EmIKEv2Server.LocationID.ToString() ?? "";
+                            Globals.selectedServerId = Globals.EmIKEv2Server.LocationID.ToString();
                             Globals.selectedProtocol = Globals.EmIKEv2Server.Protocol;
                             Globals.selectedIP = Globals.EmIKEv2Server.LocationIP;
                             Globals.MainWindow.SetLocationUI(Globals.EmIKEv2Server.LocationName, Globals.EmIKEv2Server.Protocol, "kr_flag.png", "kr_flag.png");
@@ -867,7 +867,7 @@ namespace Ikev2VPN.Global
                         } else
                         {
                             Globals.selectedServerName = Globals.EmOpenVPNServer.LocationName;
-                            Globals.selectedServerId = Globals.EmOpenVPNServer.LocationID.ToString() ?? "";
+                            Globals.selectedServerId = Globals.EmOpenVPNServer.LocationID.ToString();
                             Globals.selectedProtocol = Globals.EmOpenVPNServer.Protocol;
                             Globals.selectedIP = Globals.EmOpenVPNServer.LocationIP;
                             Globals.MainWindow.SetLocationUI(Globals.EmOpenVPNServer.LocationName, Globals.EmOpenVPNServer.Protocol, "kr_flag.png", "kr_flag.png");

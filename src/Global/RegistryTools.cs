@@ -27,8 +27,7 @@ namespace Ikev2VPN.Global
             using (Microsoft.Win32.RegistryKey key = Registry.CurrentUser.OpenSubKey("Software", true))
             using (Microsoft.Win32.RegistryKey key2 = key.CreateSubKey(app_name))
             {
-                object retval = key2.GetValue(name, default_value);
-                return retval;
+                return key2.GetValue(name, default_value);
             }
         }
 

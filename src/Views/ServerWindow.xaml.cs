@@ -162,7 +162,7 @@ namespace Ikev2VPN.Views
                 else
                 {
                     await Task.Run(() => {
-                        Globals.MainViewModel.ServerList[i].Ping = (CheckInternetSpeed(Globals.MainViewModel.ServerList[i].LocationIP));
+                        Globals.MainViewModel.ServerList[i].Ping = CheckInternetSpeed(Globals.MainViewModel.ServerList[i].LocationIP);
                         Globals.MainViewModel.ServerList[i].TestResult = Globals.MainViewModel.ServerList[i].Ping + "mb/s";
                     });
                 }

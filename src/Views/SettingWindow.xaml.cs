@@ -168,8 +168,6 @@ namespace Ikev2VPN.Views
                 RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                 rk?.Close();
 
-                Assembly code = Assembly.GetExecutingAssembly();
-
                 StringBuilder lpszPath = new StringBuilder(260);
                 SHGetSpecialFolderPath(IntPtr.Zero, lpszPath, CSIDL_STARTUP, false);
                 string strStartupPath = lpszPath.ToString();

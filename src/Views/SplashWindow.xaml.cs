@@ -77,14 +77,14 @@ namespace Ikev2VPN.Views
             Task.Run(() =>
             {
                 Thread.Sleep(1500);
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     Globals.LoginWindow = new LoginWindow();
                     Globals.LoginWindow.Top = this.Top;
                     Globals.LoginWindow.Left = this.Left;
                     Globals.LoginWindow.Show();
                     this.Close();
-                }));
+                });
             });
 
         }
@@ -291,8 +291,7 @@ namespace Ikev2VPN.Views
             process.Start();
             process.Dispose(); // the installer runs on; only this handle is released
 
-            string outs = "";
-            return outs;
+            return "";
         }
 
         private bool CheckAdapter()

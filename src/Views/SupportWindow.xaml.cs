@@ -39,7 +39,7 @@ namespace Ikev2VPN.Views
             {
                 Spinner.Visibility = Visibility.Visible;
                 opacityView.Visibility = Visibility.Visible;
-                Communication.AddNotice(tbContent.Text.ToString());
+                Communication.AddNotice(tbContent.Text);
             } 
         }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Windows.Media.Imaging;
-using Ikev2VPN.Global;
 using Ikev2VPN.Properties;
 using Newtonsoft.Json.Linq;
 

@@ -6,7 +6,6 @@ using Ikev2VPN.Login;
 using Ikev2VPN.ViewModels;
 using Ikev2VPN.V2ray;
 using System.IO;
-using static System.Net.Mime.MediaTypeNames;
 
 namespace Ikev2VPN.Global
 {

@@ -5,9 +5,6 @@ using System.Runtime.CompilerServices;
 
 namespace Ikev2VPN.ViewModels
 {
-    using Ikev2VPN.Global;
-    using System.Collections.Generic;
-    using System.ComponentModel;
     using System.Windows.Input;
 
     public class MainViewModel : INotifyPropertyChanged

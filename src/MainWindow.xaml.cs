@@ -370,7 +370,7 @@ namespace Ikev2VPN
 
         void ResetVpnAdapter()
         {
-            string OSversion = Environment.Is64BitProcess ? "x64" : "x86";
+            string architecture = Environment.Is64BitProcess ? "x64" : "x86";
 
             ProcessStartInfo startinfo = new ProcessStartInfo();
             Process p = new Process();
@@ -386,8 +386,8 @@ namespace Ikev2VPN
             p.EnableRaisingEvents = false;
             p.StartInfo = startinfo;
             p.Start();
-            p.StandardInput.Write("devcon" + OSversion + " remove =net *miniport*" + Environment.NewLine);
-            p.StandardInput.Write("devcon" + OSversion + " rescan" + Environment.NewLine);
+            p.StandardInput.Write("devcon" + architecture + " remove =net *miniport*" + Environment.NewLine);
+            p.StandardInput.Write("devcon" + architecture + " rescan" + Environment.NewLine);
             p.StandardInput.Close();
             string result = p.StandardOutput.ReadToEnd();
             StringBuilder infobuilder = new StringBuilder();
@@ -460,13 +460,13 @@ namespace Ikev2VPN
             else
                 bdNotice.Visibility = Visibility.Hidden;
 
-            if (Globals.userHyName == 1)
+            if (Globals.userLevel == 1)
                 tvHyname.Text = Properties.Resources.ResourceManager.GetString("level_free");
-            if (Globals.userHyName == 2)
+            if (Globals.userLevel == 2)
                 tvHyname.Text = Properties.Resources.ResourceManager.GetString("level_basic");
-            if (Globals.userHyName == 3)
+            if (Globals.userLevel == 3)
                 tvHyname.Text = Properties.Resources.ResourceManager.GetString("level_premium");
-            if (Globals.userHyName >= 4)
+            if (Globals.userLevel >= 4)
                 tvHyname.Text = Properties.Resources.ResourceManager.GetString("level_vip");
 
             int trafficAmount = Globals.userUpAmount + Globals.userRealTimeUpAmount + Globals.userDownAmount + Globals.userRealTimeDownAmount;

@@ -127,7 +127,7 @@ namespace Ikev2VPN.Global
 
                         Globals.userID = dataobj[Globals.STR_ID].ToObject<int>();
                         Globals.userEmail = dataobj[Globals.STR_HMAIL].ToObject<string>();
-                        Globals.userHyName = dataobj[Globals.STR_HYID].ToObject<int>();
+                        Globals.userLevel = dataobj[Globals.STR_HYID].ToObject<int>();
                         Globals.userExpiredDate = dataobj[Globals.STR_LASTDATE].ToObject<string>();
 
                         Globals.userDownAmount = dataobj[Globals.STR_OUTDATE].ToObject<int>();
@@ -685,7 +685,7 @@ namespace Ikev2VPN.Global
                         JObject dataobj = JResponse[Globals.STR_DATA].ToObject<JObject>();
                         
                         Globals.userID = dataobj[Globals.STR_ID].ToObject<int>();
-                        Globals.userHyName = dataobj[Globals.STR_HYID].ToObject<int>();
+                        Globals.userLevel = dataobj[Globals.STR_HYID].ToObject<int>();
                         Globals.userExpiredDate = dataobj[Globals.STR_LASTDATE].ToObject<string>();
 
                         Globals.userDownAmount = dataobj[Globals.STR_OUTDATE].ToObject<int>();
@@ -918,7 +918,7 @@ namespace Ikev2VPN.Global
 
                         Globals.userID = dataobj[Globals.STR_ID].ToObject<int>();
                         Globals.userEmail = dataobj[Globals.STR_HMAIL].ToObject<string>();
-                        Globals.userHyName = dataobj[Globals.STR_HYID].ToObject<int>();
+                        Globals.userLevel = dataobj[Globals.STR_HYID].ToObject<int>();
                         Globals.userExpiredDate = dataobj[Globals.STR_LASTDATE].ToObject<string>();
 
                         Globals.userDownAmount = dataobj[Globals.STR_OUTDATE].ToObject<int>();

@@ -52,7 +52,7 @@ namespace Ikev2VPN.Global
         public static string userEmail { get; set; }
         public static string userName { get; set; }
         public static string userPassword { get; set; }
-        public static int userHyName { get; set; }
+        public static int userLevel { get; set; }
         public static string userToken { get; set; }
         public static int userDownAmount { get; set; }
         public static int userUpAmount { get; set; }

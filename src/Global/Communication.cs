@@ -141,7 +141,6 @@ namespace Ikev2VPN.Global
                                 Globals.userIP = ips[0];
                         }
 
-                        Globals.userRealTimeDownAmount = dataobj[Globals.STR_TOUTDATE].ToObject<int?>() ?? 0;
                         Globals.userToken = dataobj[Globals.STR_TOKEN].ToObject<string>();
                         if (dataobj[Globals.STR_NOTICE] != null)
                         {
